@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Collections.Generic;
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Headless;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using LorriNex.Tests;
+using Xunit;
+
+[assembly: AvaloniaTestApplication(typeof(TestSupport))]
+
+namespace LorriNex.Tests
+{
+    /// <summary>
+    /// Gives the test run its own config folder, the headless app, and the PDFs and certificates
+    /// that tests sign with.
+    /// </summary>
+    public static class TestSupport
+    {
+        [ModuleInitializer]
+        internal static void UseOwnConfigFolder()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", NewFolder());
+        }
+
+        public static AppBuilder BuildAvaloniaApp() =>
+            AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+        private static readonly List<Window> Opened = new List<Window>();
+
+        static TestSupport()
+        {
+            Window.WindowOpenedEvent.AddClassHandler<Window>((window, args) => Opened.Add(window));
+        }
+
+        /// <summary>
+        /// The newest window with that title that is still open.
+        /// </summary>
+        public static Window OpenWindow(string title) =>
+            Opened.LastOrDefault(window => window.Title == title && window.IsVisible);
+
+        public static void Click(ILogical root, string caption) =>
+            root.GetLogicalDescendants().OfType<Button>().First(button => Equals(button.Content, caption))
+                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        public static string NewFolder()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "lorrinex-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        public static string MakePdf(string folder, string name = "document.pdf")
+        {
+            var file = Path.Combine(folder, name);
+            using var stream = File.Create(file);
+            var document = new Document();
+            PdfWriter.GetInstance(document, stream);
+            document.Open();
+            document.Add(new Paragraph("A document to sign."));
+            document.Close();
+            return file;
+        }
+
+        /// <summary>
+        /// A self-signed certificate with its key, added to the current user's store.
+        /// </summary>
+        public static X509Certificate2 AddCertificateToStore(string commonName)
+        {
+            using var key = RSA.Create(2048);
+            var request = new CertificateRequest($"CN={commonName}", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            using var created = request.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddYears(1));
+            var certificate = X509CertificateLoader.LoadPkcs12(created.Export(X509ContentType.Pfx), null,
+                X509KeyStorageFlags.PersistKeySet | X509KeyStorageFlags.Exportable);
+            using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(certificate);
+            return certificate;
+        }
+
+        /// <summary>
+        /// The signature's certificate subject when it verifies, and whether the file is certified.
+        /// </summary>
+        public static (string Subject, bool Certified) ReadSignature(string file)
+        {
+            using var reader = new PdfReader(file);
+            var signature = reader.AcroFields.VerifySignature(reader.AcroFields.GetSignatureNames().Single());
+            Assert.True(signature.Verify());
+            return (signature.SigningCertificate.SubjectDN.ToString(),
+                reader.Catalog.GetAsDict(PdfName.Perms)?.Get(PdfName.Docmdp) != null);
+        }
+    }
+}
