@@ -12,7 +12,11 @@ using Avalonia.LogicalTree;
 using Avalonia.Headless;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
+using System.Threading.Tasks;
+using LorriNex.Core.Functions;
+using LorriNex.Core.Models.Configs;
 using LorriNex.Tests;
+using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(TestSupport))]
@@ -50,6 +54,18 @@ namespace LorriNex.Tests
         public static void Click(ILogical root, string caption) =>
             root.GetLogicalDescendants().OfType<Button>().First(button => Equals(button.Content, caption))
                 .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        /// <summary>
+        /// Starts the services' stand-in on a free loopback port and points LorriNexConfig at it,
+        /// with nobody signed in.
+        /// </summary>
+        public static async Task<WebApplication> StartStandIn(params string[] args)
+        {
+            var app = StandIn.Build(args.Concat(new[] { "--urls", "http://127.0.0.1:0" }).ToArray());
+            await app.StartAsync();
+            await ConfigManager.UpdateConfig(new LorriNexConfig { AccountServiceAddress = app.Urls.First(), SigningServiceAddress = app.Urls.First() });
+            return app;
+        }
 
         public static string NewFolder()
         {
