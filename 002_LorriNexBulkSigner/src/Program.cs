@@ -1,6 +1,5 @@
 using Avalonia;
 using Avalonia.Logging;
-using Avalonia.Logging.Serilog;
 using Avalonia.ReactiveUI;
 using ReactiveUI;
 using Sentry;
@@ -28,7 +27,7 @@ namespace LorriNex.BulkSigner
         public static AppBuilder BuildAvaloniaApp()
             => AppBuilder.Configure<App>()
                 .UsePlatformDetect()
-                .LogToDebug(LogEventLevel.Warning)
+                .LogToTrace(LogEventLevel.Warning)
                 .UseReactiveUI();
     }
 }

@@ -13,7 +13,7 @@ namespace LorriNex.BulkSigner
     {
         public bool SupportsRecycling => false;
 
-        public IControl Build(object data)
+        public Control Build(object data)
         {
             // Every "ViewModel" in the full name is replaced, including any in namespace segments.
             var name = data.GetType().FullName.Replace("ViewModel", "View");

@@ -14,7 +14,6 @@ using Xunit;
 
 namespace LorriNex.Tests
 {
-    [Collection("Config")]
     public class AccountTests
     {
         private static async Task<LoginResponse> SignIn(string email, string password)
@@ -30,8 +29,7 @@ namespace LorriNex.Tests
             boxes[0].Text = email;
             boxes[1].Text = password;
             TestSupport.Click(window, "Sign In");
-            for (var wait = 0; wait < 100 && handed == null && TestSupport.OpenWindow("Error") == null; wait++)
-                await Task.Delay(50);
+            await TestSupport.WaitFor(() => handed != null || TestSupport.OpenWindow("Error") != null);
             return handed;
         }
 

@@ -15,7 +15,6 @@ using Xunit;
 
 namespace LorriNex.Tests
 {
-    [Collection("Config")]
     public class CoreTests
     {
         [Fact]

@@ -8,7 +8,6 @@ using Xunit;
 
 namespace LorriNex.Tests
 {
-    [Collection("Config")]
     public class PdfDssSignerTests
     {
         /// <summary>

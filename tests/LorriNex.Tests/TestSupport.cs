@@ -7,6 +7,10 @@ using System.Security.Cryptography.X509Certificates;
 using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.ReactiveUI;
+using LorriNex.BulkSigner;
+using Splat;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Headless;
@@ -20,6 +24,7 @@ using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 [assembly: AvaloniaTestApplication(typeof(TestSupport))]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace LorriNex.Tests
 {
@@ -36,7 +41,49 @@ namespace LorriNex.Tests
         }
 
         public static AppBuilder BuildAvaloniaApp() =>
-            AppBuilder.Configure<Application>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+            AppBuilder.Configure<TestApp>().UseReactiveUI().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+        /// <summary>
+        /// The program's App with a desktop lifetime, as the program runs; its start is left to
+        /// the test of the start, which runs it on an App of its own.
+        /// </summary>
+        public class TestApp : App
+        {
+            public override void RegisterServices()
+            {
+                ApplicationLifetime = new ClassicDesktopStyleApplicationLifetime();
+                base.RegisterServices();
+            }
+
+            public override void OnFrameworkInitializationCompleted()
+            {
+            }
+        }
+
+        public static ClassicDesktopStyleApplicationLifetime Desktop =>
+            (ClassicDesktopStyleApplicationLifetime)Application.Current.ApplicationLifetime;
+
+        /// <summary>
+        /// The config registrations that App makes at its start.
+        /// </summary>
+        public static void RegisterConfigs()
+        {
+            Bootstrapper.Init(resolver =>
+            {
+                resolver.Register(() => ConfigManager.GetConfigData<BulkSignerConfig>(new BulkSignerConfig()));
+                resolver.Register(() => ConfigManager.GetConfigData<LorriNexConfig>(new LorriNexConfig()));
+            });
+        }
+
+        /// <summary>
+        /// Runs the dispatcher until the condition holds or the seconds run out.
+        /// </summary>
+        public static async Task<bool> WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            for (var waited = 0; waited < seconds * 20 && !condition(); waited++)
+                await Task.Delay(50);
+            return condition();
+        }
 
         private static readonly List<Window> Opened = new List<Window>();
 
@@ -51,9 +98,17 @@ namespace LorriNex.Tests
         public static Window OpenWindow(string title) =>
             Opened.LastOrDefault(window => window.Title == title && window.IsVisible);
 
-        public static void Click(ILogical root, string caption) =>
-            root.GetLogicalDescendants().OfType<Button>().First(button => Equals(button.Content, caption))
-                .RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        /// <summary>
+        /// Presses the button with that caption: runs its command, else raises its Click.
+        /// </summary>
+        public static void Click(ILogical root, string caption)
+        {
+            var button = root.GetLogicalDescendants().OfType<Button>().First(candidate => Equals(candidate.Content, caption));
+            if (button.Command != null)
+                button.Command.Execute(button.CommandParameter);
+            else
+                button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        }
 
         /// <summary>
         /// Starts the services' stand-in on a free loopback port and points LorriNexConfig at it,

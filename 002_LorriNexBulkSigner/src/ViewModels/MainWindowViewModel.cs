@@ -143,7 +143,10 @@ namespace LorriNex.BulkSigner.ViewModels
                 desktop.MainWindow.Hide();
                 ClearWatchers();
                 var window = new SettingsWindow();
-                await window.ShowDialog(desktop.MainWindow);
+                var closed = new TaskCompletionSource<bool>();
+                window.Closed += (sender, args) => closed.TrySetResult(true);
+                window.Show();
+                await closed.Task;
                 desktop.MainWindow.Show();
                 SetupWatchers();
             }

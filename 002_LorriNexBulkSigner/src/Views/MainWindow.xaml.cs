@@ -13,11 +13,11 @@ namespace LorriNex.BulkSigner.Views
             InitializeComponent();
             CloseWindow = ReactiveCommand.Create(Close);
             MinimizeWindow = ReactiveCommand.Create(() => { WindowState = WindowState.Minimized; });
-            // The XAML sets HasSystemDecorations to False, so these drag handlers are the only way
+            // The XAML sets SystemDecorations to None, so these drag handlers are the only way
             // to move the window; they must run after InitializeComponent so FindControl finds the
             // named elements.
-            FindControl<Border>("TopBar").PointerPressed += (o, e) => BeginMoveDrag(e);
-            FindControl<Image>("LogoImage").PointerPressed += (o, e) => BeginMoveDrag(e);
+            this.FindControl<Border>("TopBar").PointerPressed += (o, e) => BeginMoveDrag(e);
+            this.FindControl<Image>("LogoImage").PointerPressed += (o, e) => BeginMoveDrag(e);
         }
         
         [SuppressMessage("ReSharper", "AssignNullToNotNullAttribute")]

@@ -3,14 +3,9 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using LorriNex.BulkSigner.Helpers;
 using LorriNex.BulkSigner.ViewModels;
-using LorriNex.BulkSigner.WatchDirectory;
-using LorriNex.Core.CommonUtils;
-using LorriNex.Core.SquareSigner;
 using LorriNex.Core.UI;
 using LorriNex.Core.UI.Models;
-using LorriNex.LocalCertificate;
 using LorriNex.Translations;
 using System;
 
@@ -47,13 +42,14 @@ namespace LorriNex.BulkSigner.Views
             DirectoryListBox = this.FindControl<ListBox>("DirsList");
 
             // Selecting an item removes it at once, so a click is the remove action; there is no
-            // separate remove button. Removing the selected item from the bound collection fires
-            // SelectionChanged again with no selection, which the type check skips.
+            // separate remove button. The removal is posted, since Avalonia refuses a change of the
+            // source inside its own selection change; it then fires SelectionChanged again with no
+            // selection, which the type check skips.
             DirectoryListBox.SelectionChanged += (e, o) =>
             {
                 if (DirectoryListBox.SelectedItem is WatchedDirContainer item)
                 {
-                    _viewModel.WatchedDirectories.Remove(item);
+                    Dispatcher.UIThread.Post(() => _viewModel.WatchedDirectories.Remove(item));
                 }
             };
         }
@@ -75,7 +71,7 @@ namespace LorriNex.BulkSigner.Views
                         this,
                         LanguageUtils.Translated("Msg_BulkSettingsInvalid", "Your settings are invalid. Please ensure that you have selected at least one directory."),
                         LanguageUtils.Translated("Msg_GenericError", "Error"),
-                        LorriNex.Core.UI.Models.MessageBoxButtons.Ok);
+                        LorriNex.Core.UI.Models.MessageBoxButtons.OK);
             }
         }
 
