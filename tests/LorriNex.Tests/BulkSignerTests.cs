@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Controls;
@@ -143,9 +142,7 @@ namespace LorriNex.Tests
             }
             finally
             {
-                using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.ReadWrite);
-                store.Remove(certificate);
+                TestSupport.RemoveFromStore(certificate);
             }
         }
 

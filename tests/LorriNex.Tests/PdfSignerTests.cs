@@ -1,5 +1,4 @@
 using System.IO;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using LorriNex.Core.Signing.Signers;
 using LorriNex.Core.Signing.Signers.Local;
@@ -26,9 +25,7 @@ namespace LorriNex.Tests
             }
             finally
             {
-                using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
-                store.Open(OpenFlags.ReadWrite);
-                store.Remove(certificate);
+                TestSupport.RemoveFromStore(certificate);
             }
         }
 

@@ -157,6 +157,13 @@ namespace LorriNex.Tests
             return certificate;
         }
 
+        public static void RemoveFromStore(X509Certificate2 certificate)
+        {
+            using var store = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Remove(certificate);
+        }
+
         /// <summary>
         /// The signature's certificate subject when it verifies, and whether the file is certified.
         /// </summary>
