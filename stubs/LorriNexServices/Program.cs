@@ -31,7 +31,8 @@ public static class StandIn
         var app = WebApplication.CreateSlimBuilder(args).Build();
         var settingsFile = app.Configuration["SigningSettings"];
         var accountTokens = new ConcurrentDictionary<string, string>();
-        bool SignedIn(HttpRequest request) => accountTokens.ContainsKey(request.Headers.Authorization.ToString().Replace("Bearer ", ""));
+        string Token(HttpRequest request) => request.Headers.Authorization.ToString().Replace("Bearer ", "");
+        bool SignedIn(HttpRequest request) => accountTokens.ContainsKey(Token(request));
 
         app.MapPost("/account/login", (Credentials credentials) =>
         {
@@ -48,7 +49,7 @@ public static class StandIn
 
         var dssTokens = new ConcurrentDictionary<string, bool>();
         var issuedKeys = new ConcurrentDictionary<string, RSA>();
-        bool DssSignedIn(HttpRequest request) => dssTokens.ContainsKey(request.Headers.Authorization.ToString().Replace("Bearer ", ""));
+        bool DssSignedIn(HttpRequest request) => dssTokens.ContainsKey(Token(request));
         var issuerKey = RSA.Create(2048);
         var issuerRequest = new CertificateRequest("CN=LorriNex DSS Stand-in CA", issuerKey, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
         issuerRequest.CertificateExtensions.Add(new X509BasicConstraintsExtension(true, false, 0, true));
