@@ -1,9 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
-using Avalonia.LogicalTree;
 using LorriNex.Core.APIModels;
 using LorriNex.Core.Enums;
 using LorriNex.Core.Functions;
@@ -25,10 +23,7 @@ namespace LorriNex.Tests
                 return Task.CompletedTask;
             });
             window.Show();
-            var boxes = window.GetLogicalDescendants().OfType<TextBox>().ToArray();
-            boxes[0].Text = email;
-            boxes[1].Text = password;
-            TestSupport.Click(window, "Sign In");
+            TestSupport.SignIn(window, email, password);
             await TestSupport.WaitFor(() => handed != null || TestSupport.OpenWindow("Error") != null);
             return handed;
         }

@@ -75,10 +75,7 @@ namespace LorriNex.Tests
             Assert.Contains(ConfigManager.GetConfigData(new AppList()).Apps, app => app.Name == "Bulk;Signer");
             var login = Assert.IsType<LoginWindow>(desktop.MainWindow);
             login.Show();
-            var boxes = login.GetLogicalDescendants().OfType<TextBox>().ToArray();
-            boxes[0].Text = "user@example.test";
-            boxes[1].Text = "secret";
-            TestSupport.Click(login, "Sign In");
+            TestSupport.SignIn(login, "user@example.test", "secret");
             Assert.True(await TestSupport.WaitFor(() => TestSupport.OpenWindow("Incompatible Account") != null));
             Assert.IsType<LoginWindow>(desktop.MainWindow);
             TestSupport.Click(TestSupport.OpenWindow("Incompatible Account"), "OK");

@@ -19,6 +19,7 @@ using iTextSharp.text.pdf;
 using System.Threading.Tasks;
 using LorriNex.Core.Functions;
 using LorriNex.Core.Models.Configs;
+using LorriNex.Core.UI;
 using LorriNex.Tests;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
@@ -97,6 +98,17 @@ namespace LorriNex.Tests
         /// </summary>
         public static Window OpenWindow(string title) =>
             Opened.LastOrDefault(window => window.Title == title && window.IsVisible);
+
+        /// <summary>
+        /// Types the email and password into the login window and presses Sign In.
+        /// </summary>
+        public static void SignIn(LoginWindow window, string email, string password)
+        {
+            var boxes = window.GetLogicalDescendants().OfType<TextBox>().ToArray();
+            boxes[0].Text = email;
+            boxes[1].Text = password;
+            Click(window, "Sign In");
+        }
 
         /// <summary>
         /// Presses the button with that caption: runs its command, else raises its Click.
