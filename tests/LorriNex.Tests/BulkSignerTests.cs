@@ -117,24 +117,29 @@ namespace LorriNex.Tests
             try
             {
                 var (input, output) = await SaveConfig(SigningType.IndividualPdf, certificate.SerialNumber);
-                var missing = Path.Combine(input, "missing");
+                var (missing, stuck) = (Path.Combine(input, "missing"), TestSupport.NewFolder());
                 var config = ConfigManager.GetConfigData(new BulkSignerConfig());
                 config.Locations.Add(missing, output);
+                config.Locations.Add(stuck, Path.Combine(stuck, "gone"));
                 await ConfigManager.UpdateConfig(config);
                 var (_, viewModel) = ShowMainWindow();
                 Assert.NotNull(TestSupport.OpenWindow("Something Went Wrong"));
                 Assert.Contains("Source Directory does not exist: " + missing, File.ReadAllText(Path.Combine(ConfigManager.ConfigFolder, "log.txt")));
 
+                // Queued first, its missing output folder fails it without stopping the pass.
+                TestSupport.MakePdf(stuck, "stuck.pdf");
+                Assert.True(await TestSupport.WaitFor(() => viewModel.QueueLength == 1));
                 var removed = TestSupport.MakePdf(input, "removed.pdf");
-                Assert.True(await TestSupport.WaitFor(() => viewModel.QueueLength == 1));
+                Assert.True(await TestSupport.WaitFor(() => viewModel.QueueLength == 2));
                 File.Delete(removed);
-                Assert.True(await TestSupport.WaitFor(() => viewModel.QueueLength == 0));
-                File.Move(TestSupport.MakePdf(TestSupport.NewFolder()), Path.Combine(input, "document.pdf"));
                 Assert.True(await TestSupport.WaitFor(() => viewModel.QueueLength == 1));
+                File.Move(TestSupport.MakePdf(TestSupport.NewFolder()), Path.Combine(input, "document.pdf"));
+                Assert.True(await TestSupport.WaitFor(() => viewModel.QueueLength == 2));
 
                 Assert.True(await TestSupport.WaitFor(() => viewModel.SigningLog.Contains("Signed File: document.pdf"), 40));
                 Assert.Equal("CN=Bulk Signer", TestSupport.ReadSignature(Path.Combine(output, "document.pdf")).Subject);
-                Assert.Equal(0, viewModel.QueueLength);
+                Assert.Contains("Error Signing File: stuck.pdf", viewModel.SigningLog);
+                Assert.Equal(1, viewModel.QueueLength);
                 Assert.True(await TestSupport.WaitFor(() => !File.Exists(Path.Combine(input, "document.pdf")), 40));
             }
             finally
@@ -195,6 +200,7 @@ namespace LorriNex.Tests
             Assert.Contains(list.GetLogicalDescendants().OfType<TextBlock>(), text => text.Text == input + "/");
             list.SelectedIndex = 0;
             Assert.True(await TestSupport.WaitFor(() => pairs.WatchedDirectories.Count == 1));
+            pairs.WatchedDirectories.Add(new WatchedDirContainer(input, output));
             pairs.InvertCertifyDocuments();
             TestSupport.Click(settings, "Save");
 

@@ -105,11 +105,13 @@ namespace LorriNex.BulkSigner.ViewModels
             {
                 // Loops over a copy because entries are removed inside the loop. A file that is
                 // already gone is simply dropped from the list.
-                foreach (var file in _filesToDelete.ToArray())
+                string[] files;
+                lock (_filesToDelete) files = _filesToDelete.ToArray();
+                foreach (var file in files)
                     try
                     {
                         if (File.Exists(file)) File.Delete(file);
-                        _filesToDelete.Remove(file);
+                        lock (_filesToDelete) _filesToDelete.Remove(file);
                     }
                     catch
                     {
@@ -203,27 +205,27 @@ namespace LorriNex.BulkSigner.ViewModels
                 var watcher = new FileSystemWatcher(inputDir, "*.pdf");
                 // Only creation queues a file. Change events are not handled, so each new PDF is
                 // queued once.
-                watcher.Created += (sender, args) => { _queue.Add(args.FullPath); };
+                watcher.Created += (sender, args) => { lock (_queue) _queue.Add(args.FullPath); };
                 // Replaces the old path with the new one, so the file is signed under its current
                 // name.
                 watcher.Renamed += (sender, args) =>
                 {
                     try
                     {
-                        _queue.Remove(args.OldFullPath);
+                        lock (_queue) _queue.Remove(args.OldFullPath);
                     }
                     catch
                     {
                         //No-op
                     }
 
-                    _queue.Add(args.FullPath);
+                    lock (_queue) _queue.Add(args.FullPath);
                 };
                 watcher.Deleted += (sender, args) =>
                 {
                     try
                     {
-                        _queue.Remove(args.FullPath);
+                        lock (_queue) _queue.Remove(args.FullPath);
                     }
                     catch
                     {
@@ -257,7 +259,8 @@ namespace LorriNex.BulkSigner.ViewModels
             {
                 SigningBusy = true;
                 // Snapshot, so files that arrive during the pass wait for the next tick.
-                var files = _queue.ToArray();
+                string[] files;
+                lock (_queue) files = _queue.ToArray();
 
                 var config = Bootstrapper.Resolve<BulkSignerConfig>();
                 if (config.SigningType == SigningType.None) return; //BulkSigner cannot function with no signing method.
@@ -289,12 +292,12 @@ namespace LorriNex.BulkSigner.ViewModels
                     var success = false;
                     try
                     {
-                        // A sign taking longer than 30 seconds counts as a failure.
+                        // A sign that throws or takes longer than 30 seconds counts as a failure.
                         success = await signer.SignFile(file, actualFile).TimeoutAfter(TimeSpan.FromSeconds(30));
                     }
-                    catch (TimeoutException)
+                    catch (Exception)
                     {
-                        //No-op, Not responding
+                        //No-op, Not responding or failed; shown below as an error
                     }
 
                     // On failure the file stays queued, so it is retried and logged as an error on
@@ -306,8 +309,8 @@ namespace LorriNex.BulkSigner.ViewModels
                                 .Replace("[A]", filename)));
                         // Only a successful sign takes the original off the queue and schedules it
                         // for deletion.
-                        _queue.Remove(file);
-                        _filesToDelete.Add(file);
+                        lock (_queue) _queue.Remove(file);
+                        lock (_filesToDelete) _filesToDelete.Add(file);
                     }
                     else
                     {

@@ -88,7 +88,8 @@ namespace LorriNex.BulkSigner.ViewModels
 
         /// <summary>
         /// Returns false and leaves config untouched when the list is empty. Otherwise it replaces
-        /// every location. Both paths are normalised so the main window's directory lookup matches.
+        /// every location; an input folder listed twice keeps its last pair. Both paths are normalised
+        /// so the main window's directory lookup matches.
         /// </summary>
         public async Task<bool> SaveSettings(Window window)
         {
@@ -104,8 +105,8 @@ namespace LorriNex.BulkSigner.ViewModels
                     var config = Bootstrapper.Resolve<BulkSignerConfig>();
                     config.Locations.Clear();
                     foreach (var container in WatchedDirectories)
-                        config.Locations.Add(container.InputDir.NormaliseDirectoryInfo(),
-                            container.OutputDir.NormaliseDirectoryInfo());
+                        config.Locations[container.InputDir.NormaliseDirectoryInfo()] =
+                            container.OutputDir.NormaliseDirectoryInfo();
                     config.CertifyDocuments = CertifyDocuments;
                     await ConfigManager.UpdateConfig(config);
                     return true;
