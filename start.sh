@@ -15,5 +15,5 @@ config = json.load(open(path)) if os.path.exists(path) else {}
 config["AccountServiceAddress"] = config["SigningServiceAddress"] = "http://127.0.0.1:5080/"
 json.dump(config, open(path, "w"), indent=2)
 PY
-program=002_LorriNexBulkSigner/src/bin/Debug/net10.0/LorriNex.BulkSigner.dll
+program=src/LorriNex.BulkSigner/bin/Debug/net10.0/LorriNex.BulkSigner.dll
 if [ -n "${DISPLAY:-}" ]; then dotnet "$program"; else xvfb-run -a -s "-screen 0 1024x768x24" dotnet "$program"; fi
