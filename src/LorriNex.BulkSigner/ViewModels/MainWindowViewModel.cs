@@ -79,12 +79,12 @@ namespace LorriNex.BulkSigner.ViewModels
             SigningLog ??= new ObservableCollection<string>();
             // Caps the log at seven lines. Adding an eighth posts removal of the oldest, and that
             // removal does not trigger another one.
-            SigningLog.CollectionChanged += (e, o) =>
+            SigningLog.CollectionChanged += (sender, args) =>
             {
                 if (SigningLog.Count > 7) Dispatcher.UIThread.Post(() => SigningLog.RemoveAt(0));
                 this.RaisePropertyChanged(nameof(SigningLog));
             };
-            _queue.CollectionChanged += (e, o) => this.RaisePropertyChanged(nameof(QueueLength));
+            _queue.CollectionChanged += (sender, args) => this.RaisePropertyChanged(nameof(QueueLength));
             // With no usable input folder, settings opens by itself after one second, on the UI
             // thread.
             if (_watchers.Count < 1)
@@ -101,7 +101,7 @@ namespace LorriNex.BulkSigner.ViewModels
                 Enabled = true,
                 AutoReset = true
             };
-            _deletionTimer.Elapsed += (e, o) =>
+            _deletionTimer.Elapsed += (sender, args) =>
             {
                 // Loops over a copy because entries are removed inside the loop. A file that is
                 // already gone is simply dropped from the list.
@@ -244,7 +244,7 @@ namespace LorriNex.BulkSigner.ViewModels
                 Enabled = true,
                 AutoReset = true
             };
-            _timer.Elapsed += (e, o) => { TriggerFileSign(); };
+            _timer.Elapsed += (sender, args) => { TriggerFileSign(); };
             _timer.Start();
         }
 
@@ -334,7 +334,7 @@ namespace LorriNex.BulkSigner.ViewModels
         {
             // If the setting is absent, the serial passed on is null.
             var certificateSerial =
-                config.SettingsList.Find(dictionary => dictionary.KeyField == "CertificateSerial")?.ValueField;
+                config.SettingsList.Find(setting => setting.KeyField == "CertificateSerial")?.ValueField;
             var signer = new PdfSigner(certificateSerial, config.CertifyDocuments);
             return signer;
         }
@@ -342,16 +342,16 @@ namespace LorriNex.BulkSigner.ViewModels
         private static PdfDssSigner BuildPdfDssSigner(BulkSignerConfig config)
         {
             var privateKeyFile =
-                config.SettingsList.Find(dictionary => dictionary.KeyField == "PrivateFile")?.ValueField;
-            var publicKeyFile = config.SettingsList.Find(dictionary => dictionary.KeyField == "PublicFile")?.ValueField;
+                config.SettingsList.Find(setting => setting.KeyField == "PrivateFile")?.ValueField;
+            var publicKeyFile = config.SettingsList.Find(setting => setting.KeyField == "PublicFile")?.ValueField;
             var privateKeyPassword =
-                config.SettingsList.Find(dictionary => dictionary.KeyField == "PrivateKeyPassword")?.ValueField;
-            var userApiKey = config.SettingsList.Find(dictionary => dictionary.KeyField == "UserAPIKey")?.ValueField;
+                config.SettingsList.Find(setting => setting.KeyField == "PrivateKeyPassword")?.ValueField;
+            var userApiKey = config.SettingsList.Find(setting => setting.KeyField == "UserAPIKey")?.ValueField;
             var userApiSecret =
-                config.SettingsList.Find(dictionary => dictionary.KeyField == "UserAPISecret")?.ValueField;
-            var orgUnit = config.SettingsList.Find(dictionary => dictionary.KeyField == "OrganisationUnit")
+                config.SettingsList.Find(setting => setting.KeyField == "UserAPISecret")?.ValueField;
+            var orgUnit = config.SettingsList.Find(setting => setting.KeyField == "OrganisationUnit")
                 ?.ValueField;
-            var commonName = config.SettingsList.Find(dictionary => dictionary.KeyField == "CommonName")?.ValueField;
+            var commonName = config.SettingsList.Find(setting => setting.KeyField == "CommonName")?.ValueField;
             var signer = new PdfDssSigner(default, userApiKey, userApiSecret, publicKeyFile, privateKeyFile,
                 privateKeyPassword, commonName, orgUnit, config.CertifyDocuments);
             // Null here makes TriggerFileSign end the pass.

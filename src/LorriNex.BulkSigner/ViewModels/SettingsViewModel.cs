@@ -148,7 +148,7 @@ namespace LorriNex.BulkSigner.ViewModels
             var config = Bootstrapper.Resolve<BulkSignerConfig>();
             _watchedDirectories = new ObservableCollection<WatchedDirContainer>();
             // Raised on every add or remove so bindings on WatchedDirectories refresh.
-            _watchedDirectories.CollectionChanged += (e, o) =>
+            _watchedDirectories.CollectionChanged += (sender, args) =>
             {
                 this.RaisePropertyChanged(nameof(WatchedDirectories));
             };

@@ -45,7 +45,7 @@ namespace LorriNex.BulkSigner.Views
             // separate remove button. The removal is posted, since Avalonia refuses a change of the
             // source inside its own selection change; it then fires SelectionChanged again with no
             // selection, which the type check skips.
-            DirectoryListBox.SelectionChanged += (e, o) =>
+            DirectoryListBox.SelectionChanged += (sender, args) =>
             {
                 if (DirectoryListBox.SelectedItem is WatchedDirContainer item)
                 {
