@@ -139,8 +139,7 @@ namespace LorriNex.BulkSigner.ViewModels
         /// </summary>
         private async Task OpenSettings()
         {
-            var lifeTime = Application.Current.ApplicationLifetime;
-            if (lifeTime is IClassicDesktopStyleApplicationLifetime desktop)
+            if (Application.Current.ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
                 desktop.MainWindow.Hide();
                 ClearWatchers();
@@ -335,8 +334,7 @@ namespace LorriNex.BulkSigner.ViewModels
             // If the setting is absent, the serial passed on is null.
             var certificateSerial =
                 config.SettingsList.Find(setting => setting.KeyField == "CertificateSerial")?.ValueField;
-            var signer = new PdfSigner(certificateSerial, config.CertifyDocuments);
-            return signer;
+            return new PdfSigner(certificateSerial, config.CertifyDocuments);
         }
 
         private static PdfDssSigner BuildPdfDssSigner(BulkSignerConfig config)

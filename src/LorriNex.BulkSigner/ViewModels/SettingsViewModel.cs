@@ -174,9 +174,8 @@ namespace LorriNex.BulkSigner.ViewModels
 
         public WatchedDirContainer(KeyValuePair<string, string> dirs)
         {
-            var (key, value) = dirs;
-            InputDir = key;
-            OutputDir = value;
+            InputDir = dirs.Key;
+            OutputDir = dirs.Value;
         }
     }
 }

@@ -71,7 +71,7 @@ namespace LorriNex.BulkSigner.Views
                         this,
                         LanguageUtils.Translated("Msg_BulkSettingsInvalid", "Your settings are invalid. Please ensure that you have selected at least one directory."),
                         LanguageUtils.Translated("Msg_GenericError", "Error"),
-                        LorriNex.Core.UI.Models.MessageBoxButtons.OK);
+                        MessageBoxButtons.OK);
             }
         }
 
